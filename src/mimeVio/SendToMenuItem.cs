@@ -20,6 +20,24 @@ namespace mimeVio
 
 		protected ArrayList m_pItems;
 
+		public unsafe SendToMenuItem()
+		{
+			m_iHorGap = 4;
+			m_bEnableBitmap = true;
+			m_pItems = new ArrayList();
+			m_pWrap = Module.ConstructSendToMenu((CSendToMenu*)Module.@new((uint)sizeof(CSendToMenu)), this);
+		}
+
+		protected override unsafe void Dispose(bool disposing)
+		{
+			if (m_pWrap != null)
+			{
+				Module.DestroySendToMenu(m_pWrap, 1);
+				m_pWrap = null;
+			}
+			base.Dispose(disposing);
+		}
+
 		/// <summary>
 		/// Entries in m_pItems and MenuItems stay parallel: index i of both is one target, which
 		/// the handlers rely on when looking up by index.
@@ -128,7 +146,7 @@ namespace mimeVio
 				// Any earlier replacement is undone first. menuItem needs a parent; this item
 				// takes its position and settings before the original is removed.
 				Restore();
-				menuItem.Parent.MenuItems.Add(this);
+				menuItem.Parent.MenuItems.Add(menuItem.Index, this);
 				BarBreak = menuItem.BarBreak;
 				Break = menuItem.Break;
 				DefaultItem = menuItem.DefaultItem;
@@ -157,7 +175,7 @@ namespace mimeVio
 				Click -= m_pReplacedClickEventHandler;
 				m_pReplacedClickEventHandler = null;
 				// The original goes back at this item's position before this item leaves the menu.
-				Parent.MenuItems.Add(m_pReplacedItem);
+				Parent.MenuItems.Add(Index, m_pReplacedItem);
 				m_pReplacedItem.Index = Index;
 				Parent.MenuItems.Remove(this);
 				m_pReplacedItem = null;

@@ -1,0 +1,28 @@
+using System;
+using System.Windows.Forms;
+using mimeVio;
+
+namespace Example
+{
+	/// <summary>
+	/// A form whose File menu's "Send To" item is replaced by a SendToMenuItem that sends the file
+	/// named on the command line.
+	/// </summary>
+	internal static class Program
+	{
+		[STAThread]
+		private static void Main(string[] args)
+		{
+			Form form = new Form();
+			form.Text = "Send To example";
+			MenuItem sendTo = new MenuItem("Send To");
+			form.Menu = new MainMenu(new MenuItem[] { new MenuItem("&File", new MenuItem[] { new MenuItem("Open"), sendTo, new MenuItem("Exit", delegate { form.Close(); }) }) });
+			SendToMenuItem menu = new SendToMenuItem();
+			menu.Replace(sendTo, delegate(object sender, EventArgs e)
+			{
+				((SendToClickEventArgs)e).FileName = args.Length > 0 ? args[0] : null;
+			});
+			Application.Run(form);
+		}
+	}
+}
