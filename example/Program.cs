@@ -5,8 +5,7 @@ using mimeVio;
 namespace Example
 {
 	/// <summary>
-	/// A form whose File menu's "Send To" item is replaced by a SendToMenuItem that sends the file
-	/// named on the command line.
+	/// A form whose File > Send To menu sends the file named on the command line.
 	/// </summary>
 	internal static class Program
 	{
@@ -16,7 +15,7 @@ namespace Example
 			Form form = new Form();
 			form.Text = "Send To example";
 			MenuItem sendTo = new MenuItem("Send To");
-			form.Menu = new MainMenu(new MenuItem[] { new MenuItem("&File", new MenuItem[] { new MenuItem("Open"), sendTo, new MenuItem("Exit", delegate { form.Close(); }) }) });
+			form.Menu = new MainMenu(new MenuItem[] { new MenuItem("&File", new MenuItem[] { new MenuItem("Open"), sendTo }) });
 			SendToMenuItem menu = new SendToMenuItem();
 			menu.Replace(sendTo, delegate(object sender, EventArgs e)
 			{

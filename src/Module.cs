@@ -1,3 +1,5 @@
+using System;
+using System.Drawing;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Security;
@@ -79,27 +81,66 @@ internal partial class Module
 	}
 
 	/// <summary>
-	/// Entry slot of a COM object's method table: IUnknown::Release is 2, IMalloc::Free 5.
+	/// Entry slot of a COM object's method table.
 	/// </summary>
 	public static unsafe void* Method(void* pObject, int slot)
 	{
 		return (*(void***)pObject)[slot];
 	}
 
+	public static unsafe void Release(void* pObject)
+	{
+		if (pObject != null)
+			((delegate* unmanaged[Stdcall]<void*, uint>)Method(pObject, 2))(pObject);
+	}
+
+	public static unsafe void Free(mimeVio.CSendToMenu* pThis, void* pv)
+	{
+		((delegate* unmanaged[Stdcall]<IMalloc*, void*, void>)Method(pThis->m_pMalloc, 5))(pThis->m_pMalloc, pv);
+	}
+
 	public static unsafe void b(mimeVio.CSendToMenu* pThis)
 	{
-		// Releases the desktop folder, the allocator and the Send To folder, each that was had.
-		void** ppObjects = (void**)pThis;
-		for (int i = 0; i < 3; i++)
-		{
-			if (ppObjects[i] != null)
-				((delegate* unmanaged[Stdcall]<void*, uint>)Method(ppObjects[i], 2))(ppObjects[i]);
-		}
+		Release(pThis->m_psfDesktop);
+		Release(pThis->m_pMalloc);
+		Release(pThis->m_psfSendTo);
 	}
 
 	public static unsafe void g(mimeVio.CSendToMenu* pThis, mimeVio.SendToMenuItem pParent)
 	{
+		// Adds each target of the Send To folder (CSIDL_SENDTO, 9) with its name and small icon;
+		// where a call fails the menu stays empty.
 		pThis->m_psfSendTo = null;
+		_ITEMIDLIST* pidlFolder;
+		if (SHGetSpecialFolderLocation(null, 9, &pidlFolder) < 0)
+			return;
+		Guid iidShellFolder = new Guid("000214E6-0000-0000-C000-000000000046");
+		IShellFolder* psfDesktop = pThis->m_psfDesktop;
+		void* pEnum;
+		if (((delegate* unmanaged[Stdcall]<IShellFolder*, _ITEMIDLIST*, void*, Guid*, IShellFolder**, int>)Method(psfDesktop, 5))(psfDesktop, pidlFolder, null, &iidShellFolder, &pThis->m_psfSendTo) >= 0
+			&& ((delegate* unmanaged[Stdcall]<IShellFolder*, HWND__*, uint, void**, int>)Method(pThis->m_psfSendTo, 4))(pThis->m_psfSendTo, null, 0x60, &pEnum) == 0)
+		{
+			_ITEMIDLIST* pidlEnd = pidlFolder;
+			while (*(ushort*)pidlEnd != 0)
+				pidlEnd = GetNextItemId(pThis, pidlEnd);
+			uint cbFolder = (uint)((byte*)pidlEnd - (byte*)pidlFolder);
+			_ITEMIDLIST* pidl;
+			while (((delegate* unmanaged[Stdcall]<void*, uint, _ITEMIDLIST**, uint*, int>)Method(pEnum, 3))(pEnum, 1, &pidl, null) == 0)
+			{
+				// The target's full ID list: the folder's IDs, then its own, then a zero size.
+				uint cbItem = *(ushort*)pidl;
+				byte* pidlFull = (byte*)@new(cbFolder + cbItem + 2);
+				Buffer.MemoryCopy(pidlFolder, pidlFull, cbFolder, cbFolder);
+				Buffer.MemoryCopy(pidl, pidlFull + cbFolder, cbItem, cbItem);
+				*(ushort*)(pidlFull + cbFolder + cbItem) = 0;
+				_SHFILEINFOA info;
+				if (SHGetFileInfoA((sbyte*)pidlFull, 0, &info, (uint)sizeof(_SHFILEINFOA), 0x309) != 0)
+					pParent.AddItem(new string(info.szDisplayName), Bitmap.FromHicon((IntPtr)info.hIcon), pidl);
+				delete(pidlFull);
+			}
+			Release(pEnum);
+		}
+		Free(pThis, pidlFolder);
 	}
 
 	public static unsafe void m(mimeVio.CSendToMenu* pThis, ushort* pszFile, _ITEMIDLIST* pidl)
