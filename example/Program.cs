@@ -13,7 +13,6 @@ namespace Example
 		private static void Main(string[] args)
 		{
 			Form form = new Form();
-			form.Text = "Send To example";
 			MenuItem sendTo = new MenuItem("Send To");
 			form.Menu = new MainMenu(new MenuItem[] { new MenuItem("&File", new MenuItem[] { new MenuItem("Open"), sendTo }) });
 			SendToMenuItem menu = new SendToMenuItem();

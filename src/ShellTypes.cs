@@ -1,8 +1,7 @@
 using System.Runtime.InteropServices;
 
 /// <summary>
-/// The Windows shell's native types as the shell hands them out; the opaque ones are only
-/// reached through pointers.
+/// The Windows shell's types; the opaque ones are only reached through pointers.
 /// </summary>
 internal struct HWND__
 {

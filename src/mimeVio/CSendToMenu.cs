@@ -1,7 +1,7 @@
 namespace mimeVio
 {
 	/// <summary>
-	/// Native side of SendToMenuItem: the shell objects it holds while the menu lives.
+	/// The shell objects that SendToMenuItem holds while it lives.
 	/// </summary>
 	public struct CSendToMenu
 	{
