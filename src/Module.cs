@@ -3,6 +3,8 @@ using System.Drawing;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Security;
+using unsafe GetUIObjectOf = delegate* unmanaged[Stdcall]<IShellFolder*, HWND__*, uint, _ITEMIDLIST**, System.Guid*, uint*, void**, int>;
+using unsafe DropTargetMethod = delegate* unmanaged[Stdcall]<void*, void*, uint, long, uint*, int>;
 
 internal partial class Module
 {
@@ -145,5 +147,24 @@ internal partial class Module
 
 	public static unsafe void m(mimeVio.CSendToMenu* pThis, ushort* pszFile, _ITEMIDLIST* pidl)
 	{
+		// Drops the file onto the target as the shell does when a file is dragged onto it.
+		if (pszFile == null)
+			return;
+		IShellFolder* psfDesktop = pThis->m_psfDesktop;
+		_ITEMIDLIST* pidlFile = null;
+		void* pDataObject = null;
+		void* pDropTarget = null;
+		Guid iidDataObject = new Guid("0000010E-0000-0000-C000-000000000046");
+		Guid iidDropTarget = new Guid("00000122-0000-0000-C000-000000000046");
+		uint eaten, effect = 1;
+		if (((delegate* unmanaged[Stdcall]<IShellFolder*, HWND__*, void*, ushort*, uint*, _ITEMIDLIST**, uint*, int>)Method(psfDesktop, 3))(psfDesktop, null, null, pszFile, &eaten, &pidlFile, null) >= 0
+			&& ((GetUIObjectOf)Method(psfDesktop, 10))(psfDesktop, null, 1, &pidlFile, &iidDataObject, null, &pDataObject) >= 0
+			&& ((GetUIObjectOf)Method(pThis->m_psfSendTo, 10))(pThis->m_psfSendTo, null, 1, &pidl, &iidDropTarget, null, &pDropTarget) >= 0
+			&& ((DropTargetMethod)Method(pDropTarget, 3))(pDropTarget, pDataObject, 1, 0, &effect) >= 0)
+			((DropTargetMethod)Method(pDropTarget, 6))(pDropTarget, pDataObject, 1, 0, &effect);
+		Release(pDropTarget);
+		Release(pDataObject);
+		if (pidlFile != null)
+			Free(pThis, pidlFile);
 	}
 }

@@ -1,11 +1,13 @@
 /*
- * Stand-in for the Windows shell (shell32.dll) on machines that have none, built into
- * libshell32.so beside the program, where Mono looks for shell32.dll. A COM object is a struct
- * whose first member points to its method table; only the slots the project calls are filled,
- * in the Windows order, the others are 0. The Send To folder is the one SENDTO names.
+ * Stand-in for the Windows shell (shell32.dll), built into libshell32.so. A COM object points
+ * to its method table, where only the slots the project calls are filled; SENDTO names the
+ * Send To folder.
  */
+#define _GNU_SOURCE
 #include <dirent.h>
+#include <iconv.h>
 #include <stdint.h>
+#include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
 
@@ -90,10 +92,60 @@ static int EnumObjects(Object *pFolder, void *hwnd, unsigned flags, void **ppEnu
 	return 0;
 }
 
+static int DragEnter(Object *pTarget, Object *pData, unsigned keys, int64_t point, unsigned *pEffect)
+{
+	*pEffect = 1;
+	return 0;
+}
+
+/* Copies the file into a target that is a folder, under the file's own name. */
+static int Drop(Object *pTarget, Object *pData)
+{
+	char path[4096], buffer[4096];
+	snprintf(path, sizeof(path), "%s/%s", pTarget->path, basename(pData->path));
+	FILE *in = fopen(pData->path, "rb"), *out = in ? fopen(path, "wb") : 0;
+	int ok = out != 0;
+	for (size_t n; ok && (n = fread(buffer, 1, sizeof(buffer), in)) > 0;)
+		ok = fwrite(buffer, 1, n, out) == n;
+	if (in)
+		fclose(in);
+	if (out && fclose(out))
+		ok = 0;
+	return ok ? 0 : E_FAIL;
+}
+
+static void *DataMethods[] = { 0, 0, Release };
+static void *DropMethods[] = { 0, 0, Release, DragEnter, 0, 0, Drop };
+
+/* The UTF-16 path as one ID holding the path. */
+static int ParseDisplayName(Object *pDesktop, void *hwnd, void *pbc, uint16_t *name, unsigned *pEaten, void **ppidl)
+{
+	char path[4096], *in = (char *)name, *out = path;
+	size_t inLeft = 0, outLeft = sizeof(path) - 1;
+	while (name[inLeft / 2])
+		inLeft += 2;
+	iconv_t cd = iconv_open("UTF-8", "UTF-16LE");
+	iconv(cd, &in, &inLeft, &out, &outLeft);
+	iconv_close(cd);
+	*out = 0;
+	*ppidl = NewId(path);
+	return 0;
+}
+
+/* On the desktop, a data object for the file; on a folder, a drop target for its entry. */
+static int GetUIObjectOf(Object *pFolder, void *hwnd, unsigned count, const char **apidl, void *riid, unsigned *reserved, void **ppv)
+{
+	char *path = PathOf(apidl[0]), *full = path;
+	if (pFolder->path && asprintf(&full, "%s/%s", pFolder->path, path) >= 0)
+		free(path);
+	*ppv = Make(pFolder->path ? DropMethods : DataMethods, full);
+	return 0;
+}
+
 static int BindToObject(Object *pFolder, const char *pidl, void *pbc, void *riid, void **ppv);
 
 static void *MallocMethods[] = { 0, 0, Release, 0, 0, Free };
-static void *FolderMethods[] = { 0, 0, Release, 0, EnumObjects, BindToObject };
+static void *FolderMethods[] = { 0, 0, Release, ParseDisplayName, EnumObjects, BindToObject, 0, 0, 0, 0, GetUIObjectOf };
 
 static int BindToObject(Object *pFolder, const char *pidl, void *pbc, void *riid, void **ppv)
 {
@@ -128,7 +180,7 @@ int GdipCreateHICONFromBitmap(void *bitmap, void **hicon);
 int GdipDisposeImage(void *image);
 
 /* The display name is the last part without its extension; the icon a plain 16x16 square. */
-unsigned SHGetFileInfoA(const char *pidl, unsigned attributes, void *info, unsigned size, unsigned flags)
+unsigned SHGetFileInfoA(const char *pidl, unsigned attributes, void *info)
 {
 	static uintptr_t token;
 	static uint32_t pixels[16 * 16], input[8] = { 1 };
@@ -138,7 +190,7 @@ unsigned SHGetFileInfoA(const char *pidl, unsigned attributes, void *info, unsig
 		for (int i = 0; i < 16 * 16; i++)
 			pixels[i] = 0xff4080c0;
 	}
-	char *path = PathOf(pidl), *name = strrchr(path, '/') ? strrchr(path, '/') + 1 : path;
+	char *path = PathOf(pidl), *name = basename(path);
 	char *dot = strrchr(name, '.');
 	if (dot && dot != name)
 		*dot = 0;

@@ -56,11 +56,10 @@ namespace SendToMenu.Tests
 				Assert.True(menu.MenuItems[0].OwnerDraw);
 				MeasureItemEventArgs measure = new MeasureItemEventArgs(graphics, 0);
 				menu.Measure(measure);
-				int textWidth = graphics.MeasureString("Documents", SystemInformation.MenuFont).ToSize().Width;
-				Assert.Equal(4 * 2 + 16 + textWidth, measure.ItemWidth);
+				Assert.Equal(4 * 2 + 16 + graphics.MeasureString("Documents", SystemInformation.MenuFont).ToSize().Width, measure.ItemWidth);
 
 				menu.Draw(new DrawItemEventArgs(graphics, SystemInformation.MenuFont, new Rectangle(10, 0, 190, 22), 0, DrawItemState.None));
-				// A 16-high bitmap in bounds 22 high lands at y = 3 + 1, x = 10 + gap.
+				// In bounds 22 high at x 10, the 16-pixel bitmap starts at (10 + 4, 3 + 1).
 				Color icon = Color.FromArgb(0x40, 0x80, 0xc0);
 				Assert.Equal(icon, canvas.GetPixel(14, 4));
 				Assert.NotEqual(icon, canvas.GetPixel(13, 4));
@@ -69,6 +68,19 @@ namespace SendToMenu.Tests
 				menu.EnableBitmap = false;
 				Assert.False(menu.MenuItems[0].OwnerDraw || menu.MenuItems[1].OwnerDraw);
 			}
+		}
+
+		[Fact]
+		public void ClickingAFolderTargetCopiesTheFileIntoItUnlessFileNameIsNull()
+		{
+			string folder = MakeSendToFolder(), copy = Path.Combine(folder, "Documents", "Notes.sh");
+			SendToMenuItem menu = new SendToMenuItem();
+			menu.MenuItems[0].PerformClick();
+			Assert.False(File.Exists(copy));
+			menu.Click += (sender, e) => ((SendToClickEventArgs)e).FileName = Path.Combine(folder, "Notes.sh");
+			menu.MenuItems[0].PerformClick();
+			menu.Dispose();
+			Assert.Equal("echo", File.ReadAllText(copy));
 		}
 
 		[Fact]

@@ -110,7 +110,7 @@ namespace mimeVio
 				// Handlers added to Click receive these args and fill FileName; a null FileName
 				// becomes a null pointer.
 				OnClick(args);
-				IntPtr fileName = Marshal.StringToCoTaskMemUni(args.FileName);
+				IntPtr fileName = args.FileName == null ? IntPtr.Zero : Marshal.StringToCoTaskMemUni(args.FileName);
 				ushort* ptr = (ushort*)fileName.ToPointer();
 				Module.m(m_pWrap, ptr, item.m_pidl);
 				// The copy is freed as soon as the call returns, so the callee must not keep it.
