@@ -98,6 +98,7 @@ namespace mimeVio
 				(float)bounds.Width,
 				(float)bounds.Height);
 			e.Graphics.DrawString(text, e.Font, brush, layout);
+			brush.Dispose();
 		}
 
 		protected unsafe void CustomClickItem(object sender, EventArgs e)
