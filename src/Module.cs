@@ -78,8 +78,8 @@ internal partial class Module
 		b(pThis);
 		// Bit 1 of flags also frees the object's memory; otherwise only teardown runs.
 		if ((flags & 1u) != 0u)
-			delete((void*)pThis);
-		return (void*)pThis;
+			delete(pThis);
+		return pThis;
 	}
 
 	/// <summary>

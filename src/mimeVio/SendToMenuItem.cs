@@ -93,10 +93,10 @@ namespace mimeVio
 			string text = MenuItems[e.Index].Text;
 			Size size = e.Graphics.MeasureString(text, SystemInformation.MenuFont).ToSize();
 			RectangleF layout = new RectangleF(
-				(float)(m_iHorGap * 2 + item.m_pbmpNormal.Width + bounds.X),
-				(float)(bounds.Y + (bounds.Height - size.Height) / 2 + 1),
-				(float)bounds.Width,
-				(float)bounds.Height);
+				m_iHorGap * 2 + item.m_pbmpNormal.Width + bounds.X,
+				bounds.Y + (bounds.Height - size.Height) / 2 + 1,
+				bounds.Width,
+				bounds.Height);
 			e.Graphics.DrawString(text, e.Font, brush, layout);
 			brush.Dispose();
 		}
@@ -112,10 +112,9 @@ namespace mimeVio
 				// becomes a null pointer.
 				OnClick(args);
 				IntPtr fileName = args.FileName == null ? IntPtr.Zero : Marshal.StringToCoTaskMemUni(args.FileName);
-				ushort* ptr = (ushort*)fileName.ToPointer();
-				Module.m(m_pWrap, ptr, item.m_pidl);
+				Module.m(m_pWrap, (ushort*)fileName.ToPointer(), item.m_pidl);
 				// The copy is freed as soon as the call returns, so the callee must not keep it.
-				Marshal.FreeCoTaskMem(new IntPtr((void*)ptr));
+				Marshal.FreeCoTaskMem(fileName);
 			}
 		}
 
