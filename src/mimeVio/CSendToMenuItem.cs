@@ -10,9 +10,5 @@ namespace mimeVio
 		public unsafe _ITEMIDLIST* m_pidl;
 
 		public Bitmap m_pbmpNormal;
-
-		public CSendToMenuItem()
-		{
-		}
 	}
 }

@@ -120,12 +120,10 @@ namespace mimeVio
 
 		public bool EnableBitmap
 		{
-			[return: MarshalAs(UnmanagedType.U1)]
 			get
 			{
 				return m_bEnableBitmap;
 			}
-			[param: MarshalAs(UnmanagedType.U1)]
 			set
 			{
 				if (value != m_bEnableBitmap)
