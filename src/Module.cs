@@ -62,7 +62,7 @@ internal partial class Module
 		IShellFolder** ppshf = (IShellFolder**)pThis;
 		if (SHGetDesktopFolder(ppshf) < 0)
 			*(int*)ppshf = 0;
-		g(pThis, pParent);
+		FillSendToMenu(pThis, pParent);
 		return pThis;
 	}
 
@@ -75,7 +75,7 @@ internal partial class Module
 
 	public static unsafe void* DestroySendToMenu(mimeVio.CSendToMenu* pThis, uint flags)
 	{
-		b(pThis);
+		ReleaseShellObjects(pThis);
 		// Bit 1 of flags also frees the object's memory; otherwise only teardown runs.
 		if ((flags & 1u) != 0u)
 			delete(pThis);
@@ -101,14 +101,14 @@ internal partial class Module
 		((delegate* unmanaged[Stdcall]<IMalloc*, void*, void>)Method(pThis->m_pMalloc, 5))(pThis->m_pMalloc, pv);
 	}
 
-	public static unsafe void b(mimeVio.CSendToMenu* pThis)
+	public static unsafe void ReleaseShellObjects(mimeVio.CSendToMenu* pThis)
 	{
 		Release(pThis->m_psfDesktop);
 		Release(pThis->m_pMalloc);
 		Release(pThis->m_psfSendTo);
 	}
 
-	public static unsafe void g(mimeVio.CSendToMenu* pThis, mimeVio.SendToMenuItem pParent)
+	public static unsafe void FillSendToMenu(mimeVio.CSendToMenu* pThis, mimeVio.SendToMenuItem pParent)
 	{
 		// Adds each target of the Send To folder (CSIDL_SENDTO, 9) with its name and small icon;
 		// where a call fails the menu stays empty.
@@ -145,7 +145,7 @@ internal partial class Module
 		Free(pThis, pidlFolder);
 	}
 
-	public static unsafe void m(mimeVio.CSendToMenu* pThis, ushort* pszFile, _ITEMIDLIST* pidl)
+	public static unsafe void SendFile(mimeVio.CSendToMenu* pThis, ushort* pszFile, _ITEMIDLIST* pidl)
 	{
 		// Drops the file onto the target as the shell does when a file is dragged onto it.
 		if (pszFile == null)

@@ -112,7 +112,7 @@ namespace mimeVio
 				// becomes a null pointer.
 				OnClick(args);
 				IntPtr fileName = args.FileName == null ? IntPtr.Zero : Marshal.StringToCoTaskMemUni(args.FileName);
-				Module.m(m_pWrap, (ushort*)fileName.ToPointer(), item.m_pidl);
+				Module.SendFile(m_pWrap, (ushort*)fileName.ToPointer(), item.m_pidl);
 				// The copy is freed as soon as the call returns, so the callee must not keep it.
 				Marshal.FreeCoTaskMem(fileName);
 			}
